@@ -450,8 +450,8 @@ namespace AddressUKNET
                 tx = -482.53;
                 ty = 130.596;
                 tz = -564.557;
-                rx = 0.1502;
-                ry = 0.2470;
+                rx = 1.042;
+                ry = 0.214;
                 rz = 0.631;
                 s = -8.15;
             }
@@ -504,6 +504,13 @@ namespace AddressUKNET
                 this.Height = Height;
             }
         }
+
+        // ##SUMMARY Co-ordinate system codes taken by GeoRefConvert
+        public enum CoordRefSystem
+        {
+            BRITOSGB36 = 1, // ##ENUM Airy 1830 Easting/Northing
+            LONLAT = 5 // ##ENUM WGS84 Longitude/Latitude
+        };
 
         // ##SUMMARY Enum of the different possible ellipse types for the mapping system
         public enum Ellipse

@@ -165,6 +165,8 @@ namespace Outline
 			sGeocode = "";
 			sFilename = "";
 
+			// The first page needs the saved centre and zoom, which Activated may not have restored yet
+			OnActivate(sender, e);
 			DisplayHTML();
 
 
