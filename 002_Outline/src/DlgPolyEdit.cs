@@ -217,7 +217,8 @@ namespace Outline
 
         private void OnFormClosing(object sender, FormClosingEventArgs e)
         {
-            if (this.bChanged)
+            // OK writes the changes back; under Mono its button closes the form before OnOK runs.
+            if (this.bChanged && this.DialogResult != DialogResult.OK)
             {
                 // Any answer other than Yes keeps the dialog open with its edits.
                 DialogResult resp = MessageBox.Show("Your changes will be lost - OK?", "AddressList", MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation);
@@ -300,7 +301,8 @@ namespace Outline
             bool valid = true;
 
             string s = ((TextBox)sender).Text;
-            if (s == this.sOldText)
+            // Mono's Close validates every box, the hidden ones of the polygon editor too.
+            if (s == this.sOldText || !((TextBox)sender).Visible)
                 return;
 
             try

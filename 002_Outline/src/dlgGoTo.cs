@@ -122,7 +122,7 @@ namespace Outline
 				return;
 			}
 			// Try long/lat or map reference formats.
-			if(IsLongLat(strPlace, ref ptMapRef) == 0 || IsGridReference(strPlace, ref ptMapRef) || IsOSGridTile(strPlace, ref ptMapRef))
+			if(IsLongLat(strPlace, ref ptMapRef) == 0 || IsGridReference(strPlace, ref ptMapRef) || IsOSGridTile(strPlace, ref ptMapRef) || PostcodeRef(ref ptMapRef) == 3)
 			{
 				frmParent.bRecentred = true;
 				frmParent.SetCentre(ptMapRef, true);
