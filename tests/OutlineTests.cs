@@ -353,7 +353,12 @@ namespace Tests
 			{
 				((TextBox)UI.Field(f, "txtPlace")).Text = sText;
 				f.FormClosed += (s, e) => dr = f.DialogResult;
+				// Text that nothing recognises waits for the geocoder, which can't be reached here
+				System.Windows.Forms.Timer noResponse = UI.AnswerBox(DialogResult.OK);
 				((Button)UI.Field(f, "btnOK")).PerformClick();
+				noResponse.Dispose();
+				if (f.Visible)
+					f.Close();
 			});
 			UI.Click(frm, "mnuNavRecentre");
 			return dr;

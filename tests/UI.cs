@@ -61,8 +61,9 @@ namespace Tests
 			Pump();
 		}
 
-		// Hands the next modal window (a dialog or a message box), the newest when several are open, to act once it shows
-		public static void Answer(Action<Form> act)
+		// Hands the next modal window (a dialog, or a message box where bMessageBox), the newest when several are
+		// open, to act once it shows; disposing the timer returned calls it off
+		public static System.Windows.Forms.Timer Answer(Action<Form> act, bool bMessageBox = false)
 		{
 			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
 			timer.Interval = 20;
@@ -71,7 +72,7 @@ namespace Tests
 				for (int i = Application.OpenForms.Count - 1; i >= 0; i--)
 				{
 					Form f = Application.OpenForms[i];
-					if (f.Modal && f.Visible)
+					if (f.Modal && f.Visible && (!bMessageBox || f.GetType().Name == "MessageBoxForm"))
 					{
 						timer.Dispose();
 						act(f);
@@ -80,16 +81,17 @@ namespace Tests
 				}
 			};
 			timer.Start();
+			return timer;
 		}
 
 		// Answers the next message box with drResult and keeps its text in sText
-		public static void AnswerBox(DialogResult drResult, Action<string> sText = null)
+		public static System.Windows.Forms.Timer AnswerBox(DialogResult drResult, Action<string> sText = null)
 		{
-			Answer(f =>
+			return Answer(f =>
 			{
 				sText?.Invoke((string)Field(f, "msgbox_text"));
 				f.DialogResult = drResult;
-			});
+			}, true);
 		}
 	}
 }
