@@ -19,6 +19,11 @@ namespace AddressUKNET
             sDataPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
         }
 
+        private string DataFile
+        {
+            get { return Path.Combine(sDataPath, "AddressUK.dat"); }
+        }
+
         // ##SUMMARY Checks sText is a UK postcode and returns it in sPostcode as the data's keys hold it:
         // ##SUMMARY capitals, the outward code padded with spaces to four characters, then the inward code.
         public bool FormatPostcode(string sText, ref string sPostcode)
@@ -72,7 +77,7 @@ namespace AddressUKNET
         public bool GetDateStamp(ref int nYear, ref int nQuarter)
         {
             string sVersion = "";
-            if (lzData.Initialise(Path.Combine(sDataPath, "AddressUK.dat")) != 0 || !lzData.GetInfo(ref sVersion, ref nQuarter))
+            if (lzData.Initialise(DataFile) != 0 || !lzData.GetInfo(ref sVersion, ref nQuarter))
                 return false;
             return int.TryParse(sVersion, out nYear);
         }
@@ -93,7 +98,7 @@ namespace AddressUKNET
                 }
                 nLicence = 0;
             }
-            return nLicence == 0 && lzData.Initialise(Path.Combine(sDataPath, "AddressUK.dat")) == 0;
+            return nLicence == 0 && lzData.Initialise(DataFile) == 0;
         }
     }
 }
