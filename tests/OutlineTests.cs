@@ -42,6 +42,16 @@ namespace Tests
 			UI.Post(frm, "CLICKED_NOTIFY 1;" + x + "," + y);
 		}
 
+		// The main window with a polygon of three nodes drawn by map clicks
+		private static frmMain StartWithTriangle()
+		{
+			frmMain frm = UI.StartMain();
+			Click(frm, 0.13, 52.2);
+			Click(frm, 0.14, 52.21);
+			Click(frm, 0.15, 52.2);
+			return frm;
+		}
+
 		[Fact]
 		public void StartShowsTheMapAtTheSavedCentreAndFollowsItsMoves()
 		{
@@ -62,10 +72,7 @@ namespace Tests
 		[Fact]
 		public void ClicksDrawAPolygonThatDragAndBackChange()
 		{
-			frmMain frm = UI.StartMain();
-			Click(frm, 0.13, 52.2);
-			Click(frm, 0.14, 52.21);
-			Click(frm, 0.15, 52.2);
+			frmMain frm = StartWithTriangle();
 			Assert.Equal(3, frmMain.aNodes.Count);
 			UI.Post(frm, "NODEDRAG_NOTIFY 1;1;0.145,52.215");
 			Assert.Equal(new PointF(0.145f, 52.215f), frmMain.aNodes[1]);
@@ -143,10 +150,7 @@ namespace Tests
 		[Fact]
 		public void EditDialogShowsGridReferencesAndWritesBackCheckedEdits()
 		{
-			frmMain frm = UI.StartMain();
-			Click(frm, 0.13, 52.2);
-			Click(frm, 0.14, 52.21);
-			Click(frm, 0.15, 52.2);
+			frmMain frm = StartWithTriangle();
 			Mapping objMap = new Mapping();
 			double e = 0, n = 0;
 			objMap.GeoRefConvert(5, 0.13f, 52.2f, 1, ref e, ref n);
@@ -207,10 +211,7 @@ namespace Tests
 		[Fact]
 		public void SavesAPolygonAndACircleAndOpensThemBack()
 		{
-			frmMain frm = UI.StartMain();
-			Click(frm, 0.13, 52.2);
-			Click(frm, 0.14, 52.21);
-			Click(frm, 0.15, 52.2);
+			frmMain frm = StartWithTriangle();
 			object[] aDrawn = frmMain.aNodes.ToArray();
 			frm.sFilename = Path.Combine(AddressTests.TempFolder(), "polygon.kml");
 			UI.Click(frm, "mnuFileSave");
