@@ -15,7 +15,8 @@ namespace Tests
 			Mapping objMap = new Mapping();
 			double x = 0, y = 0, e = 0, n = 0;
 			// OSGB36 and the Irish grid to WGS84 and back
-			foreach (int[] aGrid in new[] { new[] { 1, 546500, 257700 }, new[] { 2, 333800, 374200 } })
+			// Cork lies south of the Irish grid's true origin
+			foreach (int[] aGrid in new[] { new[] { 2, 167000, 72000 }, new[] { 1, 546500, 257700 }, new[] { 2, 333800, 374200 } })
 			{
 				Assert.True(objMap.GeoRefConvert(aGrid[0], aGrid[1], aGrid[2], 5, ref x, ref y));
 				Assert.True(objMap.GeoRefConvert(5, x, y, aGrid[0], ref e, ref n));
@@ -24,6 +25,13 @@ namespace Tests
 			}
 			Assert.InRange(x, -5.94, -5.92);
 			Assert.InRange(y, 54.59, 54.61);
+
+			// Between the British and Irish grids the datum shifts as it does through WGS84
+			double e2 = 0, n2 = 0;
+			objMap.GeoRefConvert(5, x, y, 1, ref e, ref n);
+			Assert.True(objMap.GeoRefConvert(1, e, n, 2, ref e2, ref n2));
+			Assert.InRange(e2 - 333800, -0.01, 0.01);
+			Assert.InRange(n2 - 374200, -0.01, 0.01);
 
 			Assert.False(objMap.GeoRefConvert(0, 546500, 257700, 5, ref x, ref y));
 			Assert.False(objMap.GeoRefConvert(1, 546500, 257700, 6, ref x, ref y));
@@ -101,6 +109,10 @@ namespace Tests
 			Assert.True(lz.Locate("AB1 1AC"));
 			Assert.Equal("AB1 1AC,1,3", lz.GetRecord());
 			Assert.False(lz.Locate("AB1 1AD"));
+
+			// Once closed, it opens another file
+			lz.Close();
+			Assert.Equal(0, lz.Initialise(Path.Combine(new Address().sDataPath, "AddressUK.dat")));
 		}
 
 		[Fact]

@@ -139,7 +139,10 @@ namespace AddressUKNET
 							ref huffText,
 							ref huffLenO,
 							ref huffOffset) == false)
+			{
+				Close();
 				return 2;
+			}
 
 			return 0; // Success
 		}
@@ -183,7 +186,10 @@ namespace AddressUKNET
 			byte[] info = new byte[256];
 			Read(info, 256);
 			if (info[0] != 'A' || info[1] != 'D')
+			{
+				Seek(lCurrent, SeekOrigin.Begin);
 				return false;
+			}
 
 			sVersion = "";
 			for (int i = 2; i < 6; i++)
@@ -225,6 +231,7 @@ namespace AddressUKNET
 				fileLZ.Close(); 
 				fileLZ = null;
 			}
+			sFileName = "";
 		}
 
 		public long SeekAndLoad(long offset, SeekOrigin origin)
@@ -467,7 +474,7 @@ namespace AddressUKNET
 			while (!EOB())
 			{
 				// The scan stops at the first record whose key is not below the sought key.
-				if (sField0.CompareTo(Data.ToString(nCurrent, cbField0)) <= 0)
+				if (sField0.CompareTo(Data.ToString(nCurrent, Math.Min(cbField0, cbData - nCurrent))) <= 0)
 					break;
 				// Skip the current record by locating
 				// the next line feed.
@@ -480,7 +487,7 @@ namespace AddressUKNET
 			}
 			// Only an exact key match counts. Reaching the end of the block means the key lies in
 			// a later block.
-			return (EOB()) ? false : sField0.CompareTo(Data.ToString(nCurrent, cbField0)) == 0;
+			return (EOB()) ? false : sField0.CompareTo(Data.ToString(nCurrent, Math.Min(cbField0, cbData - nCurrent))) == 0;
 		}
 
 		public bool Skip()

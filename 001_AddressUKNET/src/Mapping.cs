@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using System.Net;
+using System.Globalization;
 
 namespace AddressUKNET
 {
@@ -169,9 +170,8 @@ namespace AddressUKNET
             double Phi = Phi0;
             double M = 0;
             // Steps the latitude until the meridian arc from the true origin matches the northing
-            // to within 0.0005 m. The loop only runs while the remaining distance is positive. A
-            // northing at or below N0 skips it, and Phi stays at the origin latitude.
-            while ((Northing - N0 - M) >= 0.0005)
+            // to within 0.0005 m, north or south of the origin.
+            while (Math.Abs(Northing - N0 - M) >= 0.0005)
             {
                 // Each step adds the remaining distance divided by the scaled major axis, a * F0,
                 // as a latitude increment in radians. The arc is then recomputed from the new
@@ -192,7 +192,7 @@ namespace AddressUKNET
             double VII = tan / (2 * MC * pMC);
             // Series coefficient for the latitude correction in the fourth power of the easting
             // offset.
-            double VIII = tan / (24 * MC * pMC2 * pMC) * (5 + (3 * tan2) + MC_PMC - (9 * tan2 * Phi * MC_PMC));
+            double VIII = tan / (24 * MC * pMC2 * pMC) * (5 + (3 * tan2) + MC_PMC - (9 * tan2 * MC_PMC));
             double IX = tan / (720 * MC * pMC4 * pMC) * (61 + (90 * tan2) + (45 * tan2 * tan2));
             double X = sec / pMC;
             double XI = sec / (6 * pMC2 * pMC) * (pMC / MC + (2 * tan2));
@@ -242,6 +242,10 @@ namespace AddressUKNET
         // Intermediate Longitude and Latitude - Longitude and Latitude Converter
         private GeoRef ConvertLatLong(GeoRef p1, Ellipse eType1, Ellipse eType2)
         {
+            // Airy1830 and Airy1849 have no Helmert parameters between them, so the shift goes through WGS84.
+            if ((eType1 != eType2) && (eType1 != Ellipse.WGS84) && (eType2 != Ellipse.WGS84))
+                return ConvertLatLong(ConvertLatLong(p1, eType1, Ellipse.WGS84), Ellipse.WGS84, eType2);
+
             // Convert Long/Lats to Radians
             p1.Latitude = (p1.Latitude * 2 * Math.PI) / 360;
             p1.Longitude = (p1.Longitude * 2 * Math.PI) / 360;
@@ -270,8 +274,8 @@ namespace AddressUKNET
 
             // Helmert translational paramters for between the different ellipsoids
             double tx = 0, ty = 0, tz = 0, rx = 0, ry = 0, rz = 0, s = 0;
-            // Any pair of ellipsoids not listed in LoadHelmert leaves all seven parameters at
-            // zero. In that case only the change of ellipsoid is applied.
+            // A pair of ellipsoids not listed in LoadHelmert, such as an ellipsoid and itself,
+            // leaves all seven parameters at zero. In that case only the change of ellipsoid is applied.
             LoadHelmert(eType1, eType2, out tx, out ty, out tz, out rx, out ry, out rz, out s);
 
             // Convert rotation parameters from seconds to radians
@@ -474,12 +478,13 @@ namespace AddressUKNET
 
             try
             {
-                // ToString() uses the current culture. A culture with a decimal comma would put
-                // commas in these query values.
-                String strUrl = @"http://www.lookup-host.example/assets/scripts/What3Words.php?lat=" + latitude.ToString() + "&lng=" + longitude.ToString();
-                WebClient client = new WebClient();
-                Byte[] bData = client.DownloadData(strUrl);
-                strWhat3Words = System.Text.Encoding.ASCII.GetString(bData);
+                // The query values take a decimal point whatever the current culture.
+                String strUrl = @"http://www.lookup-host.example/assets/scripts/What3Words.php?lat=" + latitude.ToString(CultureInfo.InvariantCulture) + "&lng=" + longitude.ToString(CultureInfo.InvariantCulture);
+                using (WebClient client = new WebClient())
+                {
+                    Byte[] bData = client.DownloadData(strUrl);
+                    strWhat3Words = System.Text.Encoding.ASCII.GetString(bData);
+                }
             }
             catch
             {
