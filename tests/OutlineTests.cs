@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Text;
@@ -16,7 +17,7 @@ namespace Tests
 	{
 		private static string LatLng(double x, double y)
 		{
-			return "new google.maps.LatLng(" + ((float)y).ToString() + "," + ((float)x).ToString() + ")";
+			return "new google.maps.LatLng(" + ((float)y).ToString(CultureInfo.InvariantCulture) + "," + ((float)x).ToString(CultureInfo.InvariantCulture) + ")";
 		}
 
 		private static string Marker(double x, double y)
@@ -39,7 +40,7 @@ namespace Tests
 
 		private static void Click(frmMain frm, double x, double y)
 		{
-			UI.Post(frm, "CLICKED_NOTIFY 1;" + x + "," + y);
+			UI.Post(frm, "CLICKED_NOTIFY 1;" + x.ToString(CultureInfo.InvariantCulture) + "," + y.ToString(CultureInfo.InvariantCulture));
 		}
 
 		// The main window with a polygon of three nodes drawn by map clicks
@@ -63,6 +64,8 @@ namespace Tests
 			Assert.Equal("Click on points to define a polygon", Status(frm));
 
 			UI.Post(frm, "RECENTRE_NOTIFY 1;-1.5,53.4,12;-1.6,53.3;-1.4,53.5");
+			// The window regains focus, as when a dialog closes
+			UI.Call(frm, "OnActivated", EventArgs.Empty);
 			UI.Click(frm, "btnRefresh");
 			Assert.Contains("var ptCentre = " + LatLng(-1.5, 53.4) + ";", UI.Page(frm));
 			Assert.Contains("var nZoom = 12;", UI.Page(frm));
@@ -72,6 +75,9 @@ namespace Tests
 		[Fact]
 		public void ClicksDrawAPolygonThatDragAndBackChange()
 		{
+			// The page's numbers have a decimal point under a culture with a decimal comma too
+			CultureInfo ciOld = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
 			frmMain frm = StartWithTriangle();
 			Assert.Equal(3, frmMain.aNodes.Count);
 			UI.Post(frm, "NODEDRAG_NOTIFY 1;1;0.145,52.215");
@@ -92,6 +98,7 @@ namespace Tests
 			Assert.DoesNotContain("var page = 0;", sPage);
 			Assert.DoesNotContain("var nodes = [];", sPage);
 			frm.Dispose();
+			Thread.CurrentThread.CurrentCulture = ciOld;
 		}
 
 		[Fact]
@@ -221,8 +228,32 @@ namespace Tests
 			Assert.Equal(aDrawn, frmMain.aNodes.ToArray());
 			Assert.StartsWith(frm.sFilename + ",", Settings.Default.sRecentFiles + ",");
 
-			// A circle is saved as a closed 41-point ring, and opens as a circle again
+			// Save As asks for a new name
+			string sTitle = "";
+			UI.Answer(f =>
+			{
+				sTitle = f.Text;
+				f.DialogResult = DialogResult.Cancel;
+			});
+			UI.Click(frm, "mnuFileSaveAs");
+			Assert.Equal("Polygon file", sTitle);
+
+			// A file that can't be written is reported
+			string sWarning = "";
+			frm.sFilename = Path.Combine(AddressTests.TempFolder(), "missing", "polygon.kml");
+			UI.AnswerBox(DialogResult.OK, s => sWarning = s);
+			UI.Click(frm, "mnuFileSave");
+			Assert.Contains("missing", sWarning);
+
+			// A polygon of two nodes is still a polygon
 			frmMain.aNodes.RemoveAt(2);
+			string sTwo = Path.Combine(AddressTests.TempFolder(), "two.kml");
+			Assert.True(frm.ExportKML(sTwo));
+			Assert.Contains("AddressList polygon", File.ReadAllText(sTwo));
+			Assert.Equal(2, RingOf(sTwo).Length);
+
+			// A circle is saved as a closed 41-point ring, and opens as a circle again
+			frm.bPolyOlay = false;
 			string sCircle = Path.Combine(AddressTests.TempFolder(), "circle.kml");
 			Assert.True(frm.ExportKML(sCircle));
 			string[] aRing = RingOf(sCircle);
@@ -233,6 +264,12 @@ namespace Tests
 			Assert.Equal(2, frmMain.aNodes.Count);
 			Assert.InRange(((PointF)frmMain.aNodes[0]).X, 0.1299, 0.1301);
 			Assert.InRange(((PointF)frmMain.aNodes[0]).Y, 52.1999, 52.2001);
+
+			// A circle whose circumference is still at its centre is refused
+			frmMain.aNodes[1] = frmMain.aNodes[0];
+			UI.AnswerBox(DialogResult.OK, s => sWarning = s);
+			Assert.False(frm.ExportKML(sCircle));
+			Assert.Equal("Circle is invalid", sWarning);
 			frm.Dispose();
 		}
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Drawing;
+using System.Globalization;
 using System.Windows.Forms;
 
 
@@ -13,7 +14,7 @@ namespace Outline
 		{
 			// Latitude goes first in the LatLng call, and points here hold longitude in X and
 			// latitude in Y.
-			return "new google.maps.LatLng(" + pt.Y.ToString() + "," + pt.X.ToString() + ")";
+			return "new google.maps.LatLng(" + pt.Y.ToString(CultureInfo.InvariantCulture) + "," + pt.X.ToString(CultureInfo.InvariantCulture) + ")";
 		}
 
 		// Return the coordinates of the rectangle that encloses the nodes in aNodes.

@@ -152,8 +152,8 @@ namespace Outline
             this.edtCentreY.Text = ptY.ToString();
             this.edtRadius.Text = radius.ToString();
 
-            // set focus to radius
-            this.edtRadius.Focus();
+            // set focus to radius, which takes it when the form shows
+            this.ActiveControl = this.edtRadius;
             // Puts the caret after the radius digits with nothing selected.
             this.edtRadius.SelectionStart = this.edtRadius.Text.Length;
             this.edtRadius.SelectionLength = 0;

@@ -9,6 +9,7 @@ using System.Xml.XPath;
 using System.Net;
 using System.IO;
 using System.Reflection;
+using System.Globalization;
 using System.Threading.Tasks;
 
 using Microsoft.Web.WebView2.Core;
@@ -203,11 +204,13 @@ namespace Outline
 
 		private void OnActivate(object sender, System.EventArgs e)
 		{
-			// Restore previous settings
-			ptCentre = new PointF( Outline.Properties.Settings.Default.xMapCentre, Outline.Properties.Settings.Default.yMapCentre );
-			// Activated fires each time the form regains focus, so the stored centre and zoom are
-			// re-read and both converters recreated on every activation, not just the first.
-			nZoomLevel = Properties.Settings.Default.nMapZoom;
+			// Restore previous settings, before the first page only: Activated fires each time the
+			// form regains focus, and both converters are recreated on every activation.
+			if (nPageView == 0)
+			{
+				ptCentre = new PointF( Outline.Properties.Settings.Default.xMapCentre, Outline.Properties.Settings.Default.yMapCentre );
+				nZoomLevel = Properties.Settings.Default.nMapZoom;
+			}
 
 			objAdr = new Address();
 			objMap = new Mapping();		
@@ -236,12 +239,12 @@ namespace Outline
 				string[] aCoord = data.Split(';');
 				string[] aCentre = aCoord[1].Split(',');
 				PointF ptCentre = new Point(0, 0);
-				ptCentre.X = (float)Convert.ToDouble(aCentre[0].Trim());
-				ptCentre.Y = (float)Convert.ToDouble(aCentre[1].Trim());
+				ptCentre.X = (float)Convert.ToDouble(aCentre[0].Trim(), CultureInfo.InvariantCulture);
+				ptCentre.Y = (float)Convert.ToDouble(aCentre[1].Trim(), CultureInfo.InvariantCulture);
 				string[] aBounds = aCoord[2].Split(',');
 				PointF ptBounds = new Point(0, 0);
-				ptBounds.X = (float)Convert.ToDouble(aBounds[0].Trim());
-				ptBounds.Y = (float)Convert.ToDouble(aBounds[1].Trim());
+				ptBounds.X = (float)Convert.ToDouble(aBounds[0].Trim(), CultureInfo.InvariantCulture);
+				ptBounds.Y = (float)Convert.ToDouble(aBounds[1].Trim(), CultureInfo.InvariantCulture);
 
 				OnMapLoaded(ptCentre, ptBounds);
 			}
@@ -283,11 +286,12 @@ namespace Outline
 			string file = sFilename;
 			// Resource names are the default namespace plus the file name. An unknown name gives a
 			// null stream.
-			System.IO.Stream stream = thisExe.GetManifestResourceStream(file);
-
-			int iSize = (int)stream.Length;
-			data = new byte[iSize];
-			stream.Read(data, 0, iSize);
+			using (System.IO.Stream stream = thisExe.GetManifestResourceStream(file))
+			{
+				int iSize = (int)stream.Length;
+				data = new byte[iSize];
+				stream.Read(data, 0, iSize);
+			}
 
 			return true;
 		}
@@ -375,7 +379,7 @@ namespace Outline
 			string sEnd = sHTML.Substring(iEnd);
 			string sInit = "var page=" + nPageView.ToString() + ";\r\n";
 			// google.maps.LatLng takes latitude first, so Y comes before X.
-			sInit+= "var ptCentre = new google.maps.LatLng(" + ptCentre.Y.ToString() + "," + ptCentre.X.ToString() + ");\r\n";
+			sInit+= "var ptCentre = new google.maps.LatLng(" + ptCentre.Y.ToString(CultureInfo.InvariantCulture) + "," + ptCentre.X.ToString(CultureInfo.InvariantCulture) + ");\r\n";
 			sInit+= "var nZoom = " + nZoomLevel.ToString() + ";\r\n";
 			sInit+= "var sView = \"" + sViewMap + "\";\r\n";
 			sInit+= "var bMarkCentre = " + sMarkCentre.ToString() + ";\r\n";
@@ -523,8 +527,8 @@ namespace Outline
 				UserAction uAct = userAction;
 				string[] aCentre = aCoord[1].Split(',');
 				PointF ptCentre = new Point(0, 0);
-				ptCentre.X = (float)Convert.ToDouble(aCentre[0].Trim());
-				ptCentre.Y = (float)Convert.ToDouble(aCentre[1].Trim());
+				ptCentre.X = (float)Convert.ToDouble(aCentre[0].Trim(), CultureInfo.InvariantCulture);
+				ptCentre.Y = (float)Convert.ToDouble(aCentre[1].Trim(), CultureInfo.InvariantCulture);
 
 				OnMapClick(ptCentre);
 			}
@@ -540,8 +544,8 @@ namespace Outline
                 string[] aCoord = data.Split(';');
                 string[] aCentre = aCoord[1].Split(',');
                 PointF ptCentre = new Point(0, 0);
-                ptCentre.X = (float)Convert.ToDouble(aCentre[0].Trim());
-                ptCentre.Y = (float)Convert.ToDouble(aCentre[1].Trim());
+                ptCentre.X = (float)Convert.ToDouble(aCentre[0].Trim(), CultureInfo.InvariantCulture);
+                ptCentre.Y = (float)Convert.ToDouble(aCentre[1].Trim(), CultureInfo.InvariantCulture);
 
                 OnMapRightClick( ptCentre );
             }
@@ -644,8 +648,8 @@ namespace Outline
 				string[] aCoord = data.Split(';');
 				string[] aCentre = aCoord[1].Split(',');
 				PointF ptCentre = new Point(0, 0);
-				ptCentre.X = (float)Convert.ToDouble(aCentre[0].Trim());
-				ptCentre.Y = (float)Convert.ToDouble(aCentre[1].Trim());
+				ptCentre.X = (float)Convert.ToDouble(aCentre[0].Trim(), CultureInfo.InvariantCulture);
+				ptCentre.Y = (float)Convert.ToDouble(aCentre[1].Trim(), CultureInfo.InvariantCulture);
 
 				// Field 1 carries a third value, the zoom level, after the centre's x,y. Fields 2
 				// and 3 are the south-west and north-east corners.
@@ -653,13 +657,13 @@ namespace Outline
 
 				PointF ptSW = new PointF(0, 0);
 				string[] aSW = aCoord[2].Split(',');
-				ptSW.X = (float)Convert.ToDouble(aSW[0].Trim());
-				ptSW.Y = (float)Convert.ToDouble(aSW[1].Trim());
+				ptSW.X = (float)Convert.ToDouble(aSW[0].Trim(), CultureInfo.InvariantCulture);
+				ptSW.Y = (float)Convert.ToDouble(aSW[1].Trim(), CultureInfo.InvariantCulture);
 
 				PointF ptNE = new PointF(0, 0);
 				string[] aNE = aCoord[3].Split(',');
-				ptNE.X = (float)Convert.ToDouble(aNE[0].Trim());
-				ptNE.Y = (float)Convert.ToDouble(aNE[1].Trim());
+				ptNE.X = (float)Convert.ToDouble(aNE[0].Trim(), CultureInfo.InvariantCulture);
+				ptNE.Y = (float)Convert.ToDouble(aNE[1].Trim(), CultureInfo.InvariantCulture);
 
 				OnMapRecentre(ptCentre, nZoom, ptSW, ptNE);
 			}
@@ -679,8 +683,8 @@ namespace Outline
 				Int32 nNode = Convert.ToInt32(aDrag[1].Trim());
 				string[] aNode = aDrag[2].Split(',');
 				PointF ptNode = new Point(0, 0);
-				ptNode.X = (float)Convert.ToDouble(aNode[0].Trim());
-				ptNode.Y = (float)Convert.ToDouble(aNode[1].Trim());
+				ptNode.X = (float)Convert.ToDouble(aNode[0].Trim(), CultureInfo.InvariantCulture);
+				ptNode.Y = (float)Convert.ToDouble(aNode[1].Trim(), CultureInfo.InvariantCulture);
 
 				OnNodeDrag(nNode, ptNode);
 			}
@@ -1248,9 +1252,11 @@ namespace Outline
 
 			if (dlg.ShowDialog() == DialogResult.OK)
 			{
-				sFilename = dlg.FileName;
-				// Read the data file
-				OpenKMLFile(sFilename);
+				// Read the data file. A rejected file leaves nothing loaded and is not saved over.
+				if (OpenKMLFile(dlg.FileName))
+					sFilename = dlg.FileName;
+				else
+					ClearPolygon(false);
 			}
 		}
 
@@ -1625,7 +1631,13 @@ namespace Outline
 					if (sFile != "")
 					{
 						StringReader readerXML = new StringReader(sFile);
-						newDoc = new XPathDocument(readerXML);
+						try
+						{
+							newDoc = new XPathDocument(readerXML);
+						}
+						catch (XmlException)
+						{
+						}
 					}
                 }
             }
@@ -1638,15 +1650,17 @@ namespace Outline
 			String htmlStr = string.Empty;
 			try
 			{// Try to download the webpage
-				HttpWebResponse webResponse = (HttpWebResponse)((HttpWebRequest)HttpWebRequest.Create(sURL)).GetResponse();
-				// Any status other than 200, and any exception, leaves the empty string, which
-				// callers treat as no document.
-				if (webResponse.StatusCode == HttpStatusCode.OK)
+				using (HttpWebResponse webResponse = (HttpWebResponse)((HttpWebRequest)HttpWebRequest.Create(sURL)).GetResponse())
 				{
-					StreamReader strReader = new StreamReader(webResponse.GetResponseStream(), false);
-					htmlStr = strReader.ReadToEnd();
-					strReader.Close();
-					webResponse.Close();
+					// Any status other than 200, and any exception, leaves the empty string, which
+					// callers treat as no document.
+					if (webResponse.StatusCode == HttpStatusCode.OK)
+					{
+						StreamReader strReader = new StreamReader(webResponse.GetResponseStream(), false);
+						htmlStr = strReader.ReadToEnd();
+						strReader.Close();
+						webResponse.Close();
+					}
 				}
 
 			}
@@ -1694,8 +1708,17 @@ namespace Outline
 
 				PointF pt = new Point(0, 0);
 				// X is longitude and Y latitude, in the order KML writes them.
-				pt.X = (float)Convert.ToDouble(aSADR[0]);
-				pt.Y = (float)Convert.ToDouble(aSADR[1]);
+				try
+				{
+					pt.X = (float)Convert.ToDouble(aSADR[0], CultureInfo.InvariantCulture);
+					pt.Y = (float)Convert.ToDouble(aSADR[1], CultureInfo.InvariantCulture);
+				}
+				catch (Exception)
+				{
+					// A value that is not a number makes the polygon invalid
+					aNodes.Clear();
+					return 0;
+				}
 				aNodes.Add(pt);
 			}
 
@@ -1811,7 +1834,7 @@ namespace Outline
 		// Save a kml file
 		private void OnSave(object sender, EventArgs e)
 		{
-			if (sFilename != "")
+			if (sFilename != "" && sender != mnuFileSaveAs)
 			{
 				// Overwrite the current file
 				ExportKML(sFilename);
@@ -1826,9 +1849,9 @@ namespace Outline
 				if (dlg.ShowDialog() == DialogResult.OK)
 				{
 					sFilename = dlg.FileName;
-					ExportKML(sFilename);
-					// Only a newly named file is added to the recent list here.
-					UpdateRecentFiles(sFilename);
+					// Only a newly named file that was written is added to the recent list here.
+					if (ExportKML(sFilename))
+						UpdateRecentFiles(sFilename);
 				}
 			}
 		}
@@ -1841,9 +1864,9 @@ namespace Outline
 			bool bPolygon = false;
 			if (aNodes != null )
 			{
-				// Three or more nodes are written as the polygon itself. Otherwise nodes 0 and 1
-				// are taken as the circle centre and a circumference point.
-				bPolygon = aNodes.Count > 2;
+				// A polygon is written as its nodes, however few. A circle's nodes 0 and 1 are
+				// taken as the circle centre and a circumference point.
+				bPolygon = bPolyOlay;
 			}
 
 			// Output nodes as coordinate pairs
@@ -1898,7 +1921,11 @@ namespace Outline
 			else
 			{
 				// Convert circle to a 40-sided polygon
-				CircleToPolygon((PointF)aNodes[0], (PointF)aNodes[1], out aNodes2 );
+				if (!CircleToPolygon((PointF)aNodes[0], (PointF)aNodes[1], out aNodes2 ))
+				{
+					MessageBox.Show("Circle is invalid", "Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
+					return false;
+				}
 			}
 
 			// Point list for Polygon
@@ -1907,7 +1934,7 @@ namespace Outline
 			{
 				double dx = (double)aNodes2[i].X;
 				double dy = (double)aNodes2[i].Y;
-				sNodes += (dx.ToString() + "," + dy.ToString());
+				sNodes += (dx.ToString(CultureInfo.InvariantCulture) + "," + dy.ToString(CultureInfo.InvariantCulture));
 				if (i < aNodes2.Length-1)
 					sNodes += "\r\n";
 			}
@@ -1930,8 +1957,9 @@ namespace Outline
 				xmlDoc.Save(sFilename);
 				bRes = true;
 			}
-			catch
+			catch (Exception e1)
 			{
+				MessageBox.Show(e1.Message, "Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
 				bRes = false;
 			}
 
