@@ -378,8 +378,7 @@ namespace Outline
 			string sBegin = sHTML.Substring(0, iPos);
 			string sEnd = sHTML.Substring(iEnd);
 			string sInit = "var page=" + nPageView.ToString() + ";\r\n";
-			// google.maps.LatLng takes latitude first, so Y comes before X.
-			sInit+= "var ptCentre = new google.maps.LatLng(" + ptCentre.Y.ToString(CultureInfo.InvariantCulture) + "," + ptCentre.X.ToString(CultureInfo.InvariantCulture) + ");\r\n";
+			sInit+= "var ptCentre = " + CGoogleMap.MakeGoogleLatLng(ptCentre) + ";\r\n";
 			sInit+= "var nZoom = " + nZoomLevel.ToString() + ";\r\n";
 			sInit+= "var sView = \"" + sViewMap + "\";\r\n";
 			sInit+= "var bMarkCentre = " + sMarkCentre.ToString() + ";\r\n";
@@ -1659,7 +1658,6 @@ namespace Outline
 						StreamReader strReader = new StreamReader(webResponse.GetResponseStream(), false);
 						htmlStr = strReader.ReadToEnd();
 						strReader.Close();
-						webResponse.Close();
 					}
 				}
 
@@ -1860,14 +1858,9 @@ namespace Outline
 		// Content is a Polygon
 		public bool ExportKML(string sFilename)
 		{
-			// Export circle as a 40 sided polygon
-			bool bPolygon = false;
-			if (aNodes != null )
-			{
-				// A polygon is written as its nodes, however few. A circle's nodes 0 and 1 are
-				// taken as the circle centre and a circumference point.
-				bPolygon = bPolyOlay;
-			}
+			// Export circle as a 40 sided polygon. A polygon is written as its nodes, however few. A
+			// circle's nodes 0 and 1 are taken as the circle centre and a circumference point.
+			bool bPolygon = bPolyOlay;
 
 			// Output nodes as coordinate pairs
 			XmlDocument xmlDoc = new XmlDocument();
