@@ -132,7 +132,7 @@ namespace Tests
 			Click(frm, 0.14, 52.21);
 			Click(frm, 0.12, 52.21);
 
-			UI.Click(frm, "splitLineToolStripMenuItem");
+			UI.Click(frm, "mnuEditSplitLine");
 			Assert.Equal("Click on polygon line to split it", Status(frm));
 			Assert.Contains("var userMode = \"split\";", UI.Page(frm));
 			Click(frm, 0.13, 52.19);

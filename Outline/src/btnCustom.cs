@@ -26,11 +26,11 @@ namespace Outline
 		/// Set the image for the button the two states.
 		///</summary>
 		///<param name="img">This image is always drawn.</param>
-		///<param name="img1">This image is drawn when the button is disabled.</param>
-		public void SetImages(System.Drawing.Image img, System.Drawing.Image img1)
+		///<param name="imgDisabled">This image is drawn when the button is disabled.</param>
+		public void SetImages(System.Drawing.Image img, System.Drawing.Image imgDisabled)
 		{
 			imgDefault = img;
-			imgGreyed = img1;
+			imgGreyed = imgDisabled;
 		}
 
 		protected override void OnPaint(PaintEventArgs pe)
@@ -41,7 +41,7 @@ namespace Outline
 			else
 				img = imgGreyed;
 			// If the current state has no image, normal button painting is used, so passing null
-			// as img1 keeps the standard disabled look.
+			// as imgDisabled keeps the standard disabled look.
 			if (img != null)
 				pe.Graphics.DrawImage(img, 0, 0, Width, Height);
 			else

@@ -9,7 +9,7 @@ namespace Outline
 	public class dlgGoTo : System.Windows.Forms.Form
 	{
 		private System.Windows.Forms.TextBox txtPlace;
-		private System.Windows.Forms.Label label1;
+		private System.Windows.Forms.Label lblLine1;
 		private System.Windows.Forms.Label lblLine2;
 		private System.Windows.Forms.Label lblLine3;
 		private System.Windows.Forms.Label lblLine4;
@@ -244,7 +244,7 @@ namespace Outline
 		private void InitializeComponent()
 		{
             this.txtPlace = new System.Windows.Forms.TextBox();
-            this.label1 = new System.Windows.Forms.Label();
+            this.lblLine1 = new System.Windows.Forms.Label();
             this.lblLine2 = new System.Windows.Forms.Label();
             this.lblLine3 = new System.Windows.Forms.Label();
             this.lblLine4 = new System.Windows.Forms.Label();
@@ -259,14 +259,14 @@ namespace Outline
             this.txtPlace.Size = new System.Drawing.Size(292, 23);
             this.txtPlace.TabIndex = 0;
             // 
-            // label1
+            // lblLine1
             // 
-            this.label1.AutoSize = true;
-            this.label1.Location = new System.Drawing.Point(22, 21);
-            this.label1.Name = "label1";
-            this.label1.Size = new System.Drawing.Size(169, 15);
-            this.label1.TabIndex = 1;
-            this.label1.Text = "Enter a postcode, e.g. CB1 3AA";
+            this.lblLine1.AutoSize = true;
+            this.lblLine1.Location = new System.Drawing.Point(22, 21);
+            this.lblLine1.Name = "lblLine1";
+            this.lblLine1.Size = new System.Drawing.Size(169, 15);
+            this.lblLine1.TabIndex = 1;
+            this.lblLine1.Text = "Enter a postcode, e.g. CB1 3AA";
             // 
             // lblLine2
             // 
@@ -326,7 +326,7 @@ namespace Outline
             this.Controls.Add(this.lblLine4);
             this.Controls.Add(this.lblLine3);
             this.Controls.Add(this.lblLine2);
-            this.Controls.Add(this.label1);
+            this.Controls.Add(this.lblLine1);
             this.Controls.Add(this.txtPlace);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
             this.MaximizeBox = false;

@@ -82,7 +82,7 @@ namespace Outline
 		private ToolStripButton btnRefresh;
 		private ToolStripButton btnZoomIn;
 		private ToolStripButton btnZoomOut;
-		private ToolStripMenuItem mnuEditSplitLine;
+		private ToolStripMenuItem mnuEdit;
 		private ToolStripMenuItem mnuView;
 		private ToolStripMenuItem mnuNavigate;
 		private ToolStripMenuItem mnuNavRecentre;
@@ -99,7 +99,7 @@ namespace Outline
 		private ToolStripMenuItem mnuPolyBack;
 		private ToolStripMenuItem mnuPolyClear;
 		private ToolStripMenuItem mnuPolyCancel;
-		private ToolStripMenuItem splitLineToolStripMenuItem;
+		private ToolStripMenuItem mnuEditSplitLine;
 		private ToolStripMenuItem mnuEditRemoveNode;
 		private ToolStripMenuItem mnuEditClearPolygon;
 		private ToolStripStatusLabel lblStatus;
@@ -237,16 +237,16 @@ namespace Outline
 				// Fields 1 and 2 are 'x,y' pairs; field 0 is not read. Field 1 becomes ptMapSW and
 				// field 2 ptMapNE.
 				string[] aCoord = data.Split(';');
-				string[] aCentre = aCoord[1].Split(',');
-				PointF ptCentre = new Point(0, 0);
-				ptCentre.X = (float)Convert.ToDouble(aCentre[0].Trim(), CultureInfo.InvariantCulture);
-				ptCentre.Y = (float)Convert.ToDouble(aCentre[1].Trim(), CultureInfo.InvariantCulture);
-				string[] aBounds = aCoord[2].Split(',');
-				PointF ptBounds = new Point(0, 0);
-				ptBounds.X = (float)Convert.ToDouble(aBounds[0].Trim(), CultureInfo.InvariantCulture);
-				ptBounds.Y = (float)Convert.ToDouble(aBounds[1].Trim(), CultureInfo.InvariantCulture);
+				string[] aSW = aCoord[1].Split(',');
+				PointF ptSW = new Point(0, 0);
+				ptSW.X = (float)Convert.ToDouble(aSW[0].Trim(), CultureInfo.InvariantCulture);
+				ptSW.Y = (float)Convert.ToDouble(aSW[1].Trim(), CultureInfo.InvariantCulture);
+				string[] aNE = aCoord[2].Split(',');
+				PointF ptNE = new Point(0, 0);
+				ptNE.X = (float)Convert.ToDouble(aNE[0].Trim(), CultureInfo.InvariantCulture);
+				ptNE.Y = (float)Convert.ToDouble(aNE[1].Trim(), CultureInfo.InvariantCulture);
 
-				OnMapLoaded(ptCentre, ptBounds);
+				OnMapLoaded(ptSW, ptNE);
 			}
 			catch (Exception)
 			{
@@ -263,7 +263,7 @@ namespace Outline
 			mnuEditClearPolygon.Text = bPolyOlay ? "Clear polygon" : "Clear circle";
 			mnuEditEditPolygon.Enabled = bEnabled;
 			mnuEditEditPolygon.Text = bPolyOlay ? "Edit polygon" : "Edit circle";
-			mnuEditSplitLine.Enabled = bEnabled;
+			mnuEdit.Enabled = bEnabled;
 			mnuEditRemoveNode.Enabled = bEnabled;
 
 		}
@@ -482,7 +482,7 @@ namespace Outline
 				else if (strArgs.StartsWith("NODEDELETE_NOTIFY"))
 				{
 					sData = strArgs.Replace("NODEDELETE_NOTIFY", "").Trim();
-					nodedeleteNotifyVW(sData);
+					nodedeleteNotifyWV(sData);
 				}
 
 				else if (strArgs.StartsWith("MOUSEPOS_NOTIFY"))
@@ -524,12 +524,12 @@ namespace Outline
 			{
 				string[] aCoord = data.Split(';');
 				UserAction uAct = userAction;
-				string[] aCentre = aCoord[1].Split(',');
-				PointF ptCentre = new Point(0, 0);
-				ptCentre.X = (float)Convert.ToDouble(aCentre[0].Trim(), CultureInfo.InvariantCulture);
-				ptCentre.Y = (float)Convert.ToDouble(aCentre[1].Trim(), CultureInfo.InvariantCulture);
+				string[] aClick = aCoord[1].Split(',');
+				PointF ptClick = new Point(0, 0);
+				ptClick.X = (float)Convert.ToDouble(aClick[0].Trim(), CultureInfo.InvariantCulture);
+				ptClick.Y = (float)Convert.ToDouble(aClick[1].Trim(), CultureInfo.InvariantCulture);
 
-				OnMapClick(ptCentre);
+				OnMapClick(ptClick);
 			}
 			catch (Exception)
 			{
@@ -541,12 +541,12 @@ namespace Outline
             try
             {
                 string[] aCoord = data.Split(';');
-                string[] aCentre = aCoord[1].Split(',');
-                PointF ptCentre = new Point(0, 0);
-                ptCentre.X = (float)Convert.ToDouble(aCentre[0].Trim(), CultureInfo.InvariantCulture);
-                ptCentre.Y = (float)Convert.ToDouble(aCentre[1].Trim(), CultureInfo.InvariantCulture);
+                string[] aClick = aCoord[1].Split(',');
+                PointF ptClick = new Point(0, 0);
+                ptClick.X = (float)Convert.ToDouble(aClick[0].Trim(), CultureInfo.InvariantCulture);
+                ptClick.Y = (float)Convert.ToDouble(aClick[1].Trim(), CultureInfo.InvariantCulture);
 
-                OnMapRightClick( ptCentre );
+                OnMapRightClick( ptClick );
             }
             catch (Exception)
             {
@@ -554,7 +554,7 @@ namespace Outline
             }
         }
 
-        public void nodedeleteNotifyVW(string data)
+        public void nodedeleteNotifyWV(string data)
         {
             try
             {
@@ -1820,11 +1820,11 @@ namespace Outline
 			{
 				PointF pt = (PointF)aLongLat[i];
 
-				double xnorth = 0, yeast = 0;
-				objMap.GeoRefConvert((int)Mapping.CoordRefSystem.LONLAT, (double)pt.X, (double)pt.Y, (int)Mapping.CoordRefSystem.BRITOSGB36, ref xnorth, ref yeast);
+				double xeast = 0, ynorth = 0;
+				objMap.GeoRefConvert((int)Mapping.CoordRefSystem.LONLAT, (double)pt.X, (double)pt.Y, (int)Mapping.CoordRefSystem.BRITOSGB36, ref xeast, ref ynorth);
 				// Grid values are truncated to whole metres.
-				aGridRef[i].X = (int)xnorth;
-				aGridRef[i].Y = (int)yeast;
+				aGridRef[i].X = (int)xeast;
+				aGridRef[i].Y = (int)ynorth;
 			}
 			return aGridRef;
 		}
@@ -2155,8 +2155,8 @@ namespace Outline
 			this.mnuFileSave = new System.Windows.Forms.ToolStripMenuItem();
 			this.mnuFileSaveAs = new System.Windows.Forms.ToolStripMenuItem();
 			this.mnuFileExit = new System.Windows.Forms.ToolStripMenuItem();
+			this.mnuEdit = new System.Windows.Forms.ToolStripMenuItem();
 			this.mnuEditSplitLine = new System.Windows.Forms.ToolStripMenuItem();
-			this.splitLineToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.mnuEditRemoveNode = new System.Windows.Forms.ToolStripMenuItem();
 			this.mnuEditClearPolygon = new System.Windows.Forms.ToolStripMenuItem();
 			this.mnuEditEditPolygon = new System.Windows.Forms.ToolStripMenuItem();
@@ -2213,7 +2213,7 @@ namespace Outline
 			// 
 			this.menuStrip1.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
 			this.mnuFile,
-			this.mnuEditSplitLine,
+			this.mnuEdit,
 			this.mnuView,
 			this.mnuNavigate,
 			this.mnuTools,
@@ -2263,23 +2263,23 @@ namespace Outline
 			this.mnuFileExit.Text = "E&xit";
 			this.mnuFileExit.Click += new System.EventHandler(this.mnuFileExit_Click);
 			// 
-			// mnuEditSplitLine
+			// mnuEdit
 			// 
-			this.mnuEditSplitLine.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
-			this.splitLineToolStripMenuItem,
+			this.mnuEdit.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
+			this.mnuEditSplitLine,
 			this.mnuEditRemoveNode,
 			this.mnuEditClearPolygon,
 			this.mnuEditEditPolygon});
+			this.mnuEdit.Name = "mnuEdit";
+			this.mnuEdit.Size = new System.Drawing.Size(39, 20);
+			this.mnuEdit.Text = "&Edit";
+			// 
+			// mnuEditSplitLine
+			// 
 			this.mnuEditSplitLine.Name = "mnuEditSplitLine";
-			this.mnuEditSplitLine.Size = new System.Drawing.Size(39, 20);
-			this.mnuEditSplitLine.Text = "&Edit";
-			// 
-			// splitLineToolStripMenuItem
-			// 
-			this.splitLineToolStripMenuItem.Name = "splitLineToolStripMenuItem";
-			this.splitLineToolStripMenuItem.Size = new System.Drawing.Size(152, 22);
-			this.splitLineToolStripMenuItem.Text = "Split Line";
-			this.splitLineToolStripMenuItem.Click += new System.EventHandler(this.OnSplitLine);
+			this.mnuEditSplitLine.Size = new System.Drawing.Size(152, 22);
+			this.mnuEditSplitLine.Text = "Split Line";
+			this.mnuEditSplitLine.Click += new System.EventHandler(this.OnSplitLine);
 			// 
 			// mnuEditRemoveNode
 			// 
