@@ -36,7 +36,7 @@ namespace AddressUKNET
 
             // Index n keeps the top n bits of a byte, so bytes[3] is 0xE0; index 0 is never used
             // because zero spare bits return early.
-            byte[] bytes = new byte[] { (byte)0, (byte)0x80, (byte)0xC0, (byte)0xE0, (byte)0xF0, (byte)0xF8, (byte)0xFC, (byte)0xFE }; 
+            byte[] bytes = new byte[] { 0, 0x80, 0xC0, 0xE0, 0xF0, 0xF8, 0xFC, 0xFE }; 
 
             int n;
             int nBytes,

@@ -419,7 +419,6 @@ namespace AddressUKNET
 			int iCode = 0;
 			int nLength = 0;
 			int iResult = -1;
-			int iInterim; // keeps compiler quite
 			do
 			{
 				int iBit = GetInputBit();
@@ -428,9 +427,8 @@ namespace AddressUKNET
 				iCode <<= 1;
 				iCode |= iBit;
 				nLength++;
-				iInterim = Huff.IdentifyCode(iCode, nLength);
-				iResult = iInterim;
-			} while (iInterim == -1);
+				iResult = Huff.IdentifyCode(iCode, nLength);
+			} while (iResult == -1);
 			return iResult;
 		}
 

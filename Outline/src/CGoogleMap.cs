@@ -77,7 +77,7 @@ namespace Outline
 			double deg;
 			double latm, latd, longd;
 			double lat_r, long_r;
-			double c2latm, s2latd, s2longd;
+			double c2latm;
 			double w, den1, den2;
 			double R, val, F, H, G;
 
@@ -129,7 +129,6 @@ namespace Outline
 			double rad, r;
 			double a, b; // equatorial and polar diameters of earths ellipsoid
 			double ecc; // eccentricity of the earths ellipse
-			double erady; // parallel ellipse an ellipse parallel to the equator
 			double deg; // length of a degree of longitude at latitude of pt1
 			double Rn; // Normal radius of curvature
 

@@ -128,19 +128,19 @@ namespace Outline
             double y = 0;
             // centre point: convert from 'real' to GB
             PointF pt = (PointF)this.aNodes[0];
-            this.Map.GeoRefConvert(5 /* real */, (double)pt.X, (double)pt.Y, 1 /* GB */, ref x, ref y);
+            this.Map.GeoRefConvert(5 /* real */, pt.X, pt.Y, 1 /* GB */, ref x, ref y);
             int ptX = (int)(x + 0.5);
             int ptY = (int)(y + 0.5);
 
             // circumference point: convert from 'real' to GB
             pt = (PointF)this.aNodes[1];
-            this.Map.GeoRefConvert(5 /* real */, (double)pt.X, (double)pt.Y, 1 /* GB */, ref x, ref y);
+            this.Map.GeoRefConvert(5 /* real */, pt.X, pt.Y, 1 /* GB */, ref x, ref y);
             int cirX = (int)(x + 0.5);
             int cirY = (int)(y + 0.5);
 
             // compute radius and attitude
-            double deltaX = (double)(cirX - ptX);
-            double deltaY = (double)(cirY - ptY);
+            double deltaX = cirX - ptX;
+            double deltaY = cirY - ptY;
             // The radius is truncated, not rounded. For example, offsets of 10 and 10 give 14.14,
             // so 14 is shown.
             int radius = (int)Math.Sqrt((deltaX * deltaX) + (deltaY * deltaY));
@@ -196,12 +196,12 @@ namespace Outline
                         double x2 = 0;
                         double y2 = 0;
                         // convert centre point to 'real'
-                        this.Map.GeoRefConvert(1 /* GB */, (double)ptX, (double)ptY, 5 /* real */, ref x2, ref y2);
+                        this.Map.GeoRefConvert(1 /* GB */, ptX, ptY, 5 /* real */, ref x2, ref y2);
                         PointF ptCentre = new PointF((float)x2, (float)y2);
                         // compute circumference point 
                         int cirX = (int)(ptX + Math.Cos(angCircumPt) * radius + 0.5);
                         int cirY = (int)(ptY + Math.Sin(angCircumPt) * radius + 0.5);
-                        this.Map.GeoRefConvert(1 /* GB */, (double)cirX, (double)cirY, 5 /* real */, ref x2, ref y2);
+                        this.Map.GeoRefConvert(1 /* GB */, cirX, cirY, 5 /* real */, ref x2, ref y2);
                         PointF ptCircum = new PointF((float)x2, (float)y2);
                         // return to outline object
                         this.aNodes[0] = ptCentre;

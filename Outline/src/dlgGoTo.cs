@@ -65,7 +65,7 @@ namespace Outline
 				double Y = 0.0;
 				// Always converts with territory 1, unlike PostcodeRef, which uses 2 for BT
 				// postcodes.
-				frmParent.objAdr.GeoRefConvert(1, (double)E, (double)N, 5, ref X, ref Y);
+				frmParent.objAdr.GeoRefConvert(1, E, N, 5, ref X, ref Y);
 				ptOSGrid = new PointF((float)X, (float)Y);
 			}
 			catch

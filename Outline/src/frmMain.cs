@@ -283,10 +283,9 @@ namespace Outline
 		public bool GetEmbeddedData(string sFilename, ref byte[] data)
 		{
 			Assembly thisExe = System.Reflection.Assembly.GetExecutingAssembly();
-			string file = sFilename;
 			// Resource names are the default namespace plus the file name. An unknown name gives a
 			// null stream.
-			using (System.IO.Stream stream = thisExe.GetManifestResourceStream(file))
+			using (System.IO.Stream stream = thisExe.GetManifestResourceStream(sFilename))
 			{
 				int iSize = (int)stream.Length;
 				data = new byte[iSize];
@@ -381,7 +380,7 @@ namespace Outline
 			sInit+= "var ptCentre = " + CGoogleMap.MakeGoogleLatLng(ptCentre) + ";\r\n";
 			sInit+= "var nZoom = " + nZoomLevel.ToString() + ";\r\n";
 			sInit+= "var sView = \"" + sViewMap + "\";\r\n";
-			sInit+= "var bMarkCentre = " + sMarkCentre.ToString() + ";\r\n";
+			sInit+= "var bMarkCentre = " + sMarkCentre + ";\r\n";
 			sInit+= "var userMode = \"" + sUserMode + "\";\r\n";
 			if ( bPolyOlay)
 				sInit += "var sOverlay = \"polygon\";\r\n";
@@ -428,11 +427,7 @@ namespace Outline
 			}
 			sb.AppendLine("];");
 
-			string sReturn = sb?.ToString();
-			if (sReturn == null)
-				sReturn = "";
-
-			return sReturn;
+			return sb.ToString();
 		}
 		//-------------------------------------------------------------
 		// Message coming from WebView javascript variables
@@ -523,7 +518,6 @@ namespace Outline
 			try
 			{
 				string[] aCoord = data.Split(';');
-				UserAction uAct = userAction;
 				string[] aClick = aCoord[1].Split(',');
 				PointF ptClick = new Point(0, 0);
 				ptClick.X = (float)Convert.ToDouble(aClick[0].Trim(), CultureInfo.InvariantCulture);
@@ -858,7 +852,7 @@ namespace Outline
 
 			double xPosic = 0;
 			double yPosic = 0;
-			objMap.GeoRefConvert((int)Mapping.CoordRefSystem.LONLAT, (double)ptLngLat.X, (double)ptLngLat.Y, (int)Mapping.CoordRefSystem.BRITOSGB36, ref xPosic, ref yPosic);
+			objMap.GeoRefConvert((int)Mapping.CoordRefSystem.LONLAT, ptLngLat.X, ptLngLat.Y, (int)Mapping.CoordRefSystem.BRITOSGB36, ref xPosic, ref yPosic);
 
 			// Linear in OSGB36 metres across the bounds, with Y flipped because screen rows grow
 			// downward. Example: a point halfway east and a quarter down from the north edge in an
@@ -1821,7 +1815,7 @@ namespace Outline
 				PointF pt = (PointF)aLongLat[i];
 
 				double xeast = 0, ynorth = 0;
-				objMap.GeoRefConvert((int)Mapping.CoordRefSystem.LONLAT, (double)pt.X, (double)pt.Y, (int)Mapping.CoordRefSystem.BRITOSGB36, ref xeast, ref ynorth);
+				objMap.GeoRefConvert((int)Mapping.CoordRefSystem.LONLAT, pt.X, pt.Y, (int)Mapping.CoordRefSystem.BRITOSGB36, ref xeast, ref ynorth);
 				// Grid values are truncated to whole metres.
 				aGridRef[i].X = (int)xeast;
 				aGridRef[i].Y = (int)ynorth;
@@ -1925,8 +1919,8 @@ namespace Outline
 			string sNodes = "\r\n";
 			for (int i = 0; i < aNodes2.Length; i++)
 			{
-				double dx = (double)aNodes2[i].X;
-				double dy = (double)aNodes2[i].Y;
+				double dx = aNodes2[i].X;
+				double dy = aNodes2[i].Y;
 				sNodes += (dx.ToString(CultureInfo.InvariantCulture) + "," + dy.ToString(CultureInfo.InvariantCulture));
 				if (i < aNodes2.Length-1)
 					sNodes += "\r\n";
@@ -2005,7 +1999,7 @@ namespace Outline
 			{
 				// xEdge and yEdge are reused as output buffers here, since their grid values are
 				// no longer needed.
-				objMap.GeoRefConvert((int)Mapping.CoordRefSystem.BRITOSGB36, (double)lstNodes[i].X, (double)lstNodes[i].Y, (int)Mapping.CoordRefSystem.LONLAT, ref xEdge, ref yEdge);
+				objMap.GeoRefConvert((int)Mapping.CoordRefSystem.BRITOSGB36, lstNodes[i].X, lstNodes[i].Y, (int)Mapping.CoordRefSystem.LONLAT, ref xEdge, ref yEdge);
 				lstNodes[i] = new PointF((float)xEdge, (float)yEdge);
 			}
 			return true;
@@ -2125,10 +2119,10 @@ namespace Outline
 
 			for (int i = 0; i < nCount; i++)
 			{
-				PointF pt = (PointF)aGridRef[i];
+				PointF pt = aGridRef[i];
 
 				double xlong = 0, ylat = 0;
-				objMap.GeoRefConvert((int)Mapping.CoordRefSystem.BRITOSGB36, (double)pt.X, (double)pt.Y, (int)Mapping.CoordRefSystem.LONLAT, ref xlong, ref ylat);
+				objMap.GeoRefConvert((int)Mapping.CoordRefSystem.BRITOSGB36, pt.X, pt.Y, (int)Mapping.CoordRefSystem.LONLAT, ref xlong, ref ylat);
 				aLongLat[i].X = (float)xlong;
 				aLongLat[i].Y = (float)ylat;
 			}
