@@ -87,7 +87,7 @@ namespace Outline
                         // convert grid co-ords from real to GB
                         double x = 0;
                         double y = 0;
-                        this.Map.GeoRefConvert(5 /* real */, ((PointF)aNodes[i]).X, ((PointF)aNodes[i]).Y, 1 /* GB */, ref x, ref y);
+                        this.Map.GeoRefConvert((int)AddressUKNET.Mapping.CoordRefSystem.LONLAT, ((PointF)aNodes[i]).X, ((PointF)aNodes[i]).Y, (int)AddressUKNET.Mapping.CoordRefSystem.BRITOSGB36, ref x, ref y);
                         // Adding 0.5 then truncating rounds a positive value to the nearest whole
                         // metre, for example 412345.6 becomes 412346.
                         grdNodes[1, i].Value = (int)(x + 0.5);
@@ -128,13 +128,13 @@ namespace Outline
             double y = 0;
             // centre point: convert from 'real' to GB
             PointF pt = (PointF)this.aNodes[0];
-            this.Map.GeoRefConvert(5 /* real */, pt.X, pt.Y, 1 /* GB */, ref x, ref y);
+            this.Map.GeoRefConvert((int)AddressUKNET.Mapping.CoordRefSystem.LONLAT, pt.X, pt.Y, (int)AddressUKNET.Mapping.CoordRefSystem.BRITOSGB36, ref x, ref y);
             int ptX = (int)(x + 0.5);
             int ptY = (int)(y + 0.5);
 
             // circumference point: convert from 'real' to GB
             pt = (PointF)this.aNodes[1];
-            this.Map.GeoRefConvert(5 /* real */, pt.X, pt.Y, 1 /* GB */, ref x, ref y);
+            this.Map.GeoRefConvert((int)AddressUKNET.Mapping.CoordRefSystem.LONLAT, pt.X, pt.Y, (int)AddressUKNET.Mapping.CoordRefSystem.BRITOSGB36, ref x, ref y);
             int cirX = (int)(x + 0.5);
             int cirY = (int)(y + 0.5);
 
@@ -179,7 +179,7 @@ namespace Outline
                             double x2 = 0;
                             double y2 = 0;
                             // convert grid co-ords from OSGB to 'real'
-                            this.Map.GeoRefConvert(1 /* GB */, x1, y1, 5 /* real */, ref x2, ref y2);
+                            this.Map.GeoRefConvert((int)AddressUKNET.Mapping.CoordRefSystem.BRITOSGB36, x1, y1, (int)AddressUKNET.Mapping.CoordRefSystem.LONLAT, ref x2, ref y2);
                             // Replaces the entries in the caller's own list, so the caller sees
                             // the results without a copy.
                             this.aNodes[ix] = new PointF((float)x2, (float)y2);
@@ -196,12 +196,12 @@ namespace Outline
                         double x2 = 0;
                         double y2 = 0;
                         // convert centre point to 'real'
-                        this.Map.GeoRefConvert(1 /* GB */, ptX, ptY, 5 /* real */, ref x2, ref y2);
+                        this.Map.GeoRefConvert((int)AddressUKNET.Mapping.CoordRefSystem.BRITOSGB36, ptX, ptY, (int)AddressUKNET.Mapping.CoordRefSystem.LONLAT, ref x2, ref y2);
                         PointF ptCentre = new PointF((float)x2, (float)y2);
                         // compute circumference point 
                         int cirX = (int)(ptX + Math.Cos(angCircumPt) * radius + 0.5);
                         int cirY = (int)(ptY + Math.Sin(angCircumPt) * radius + 0.5);
-                        this.Map.GeoRefConvert(1 /* GB */, cirX, cirY, 5 /* real */, ref x2, ref y2);
+                        this.Map.GeoRefConvert((int)AddressUKNET.Mapping.CoordRefSystem.BRITOSGB36, cirX, cirY, (int)AddressUKNET.Mapping.CoordRefSystem.LONLAT, ref x2, ref y2);
                         PointF ptCircum = new PointF((float)x2, (float)y2);
                         // return to outline object
                         this.aNodes[0] = ptCentre;

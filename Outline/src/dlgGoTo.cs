@@ -65,7 +65,7 @@ namespace Outline
 				double Y = 0.0;
 				// Always converts with territory 1, unlike PostcodeRef, which uses 2 for BT
 				// postcodes.
-				frmParent.objAdr.GeoRefConvert(1, E, N, 5, ref X, ref Y);
+				frmParent.objAdr.GeoRefConvert((int)Mapping.CoordRefSystem.BRITOSGB36, E, N, (int)Mapping.CoordRefSystem.LONLAT, ref X, ref Y);
 				ptOSGrid = new PointF((float)X, (float)Y);
 			}
 			catch
@@ -194,7 +194,7 @@ namespace Outline
 						double xm = 0.0;
 						double ym = 0.0;
 						Mapping objMap = new Mapping();
-						if(objMap.GeoRefConvert(iTerritory, e, n, 5, ref xm, ref ym))
+						if(objMap.GeoRefConvert(iTerritory, e, n, (int)Mapping.CoordRefSystem.LONLAT, ref xm, ref ym))
 						{
 							ptPostcode.X = (float)xm;
 							ptPostcode.Y = (float)ym;
