@@ -264,7 +264,7 @@ namespace AddressUKNET
             double H = p1.Height;
 
             // eSq is the squared eccentricity of the source ellipsoid. It must be recomputed after
-            // the second LoadEllipse, which happens at line 265.
+            // the second LoadEllipse below.
             double eSq = (((a * a) - (b * b)) / (a * a));
             double nu = a / Math.Sqrt(1 - (eSq * sinPhi * sinPhi));
 
@@ -495,7 +495,7 @@ namespace AddressUKNET
 
         #endregion
 
-        // ##SUMMARY Latitude and Longitude structure with def1ned elevation - used internally by this class
+        // ##SUMMARY Latitude and Longitude structure with defined elevation - used internally by this class
         private class GeoRef
         {
             public double Latitude;
